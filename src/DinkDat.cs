@@ -34,16 +34,15 @@ namespace MapEditorOfIntricacy.Data
                 mDinkDat = (DinkDatStruct)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(DinkDatStruct));
                 handle.Free();
             }
-            // Slots 2 to 768 are scanned, so the first two entries of mMapDatLocation never become
-            // screens.
-            for (var i = 2; i < 769; ++i)
+            // Slot N of each array is screen N; slot 0 is no screen.
+            for (var i = 1; i < 769; ++i)
             {
                 var offset = mDinkDat.mMapDatLocation[i];
                 if (offset != 0)
                 {
                     // Add throws on a repeated offset, so two slots naming the same location abort
                     // loading.
-                    mScreenIds.Add(offset, i - 1);
+                    mScreenIds.Add(offset, i);
                 }
             }
 
@@ -112,7 +111,7 @@ namespace MapEditorOfIntricacy.Data
             /// Field order and sizes must match the file byte for byte; changing any SizeConst
             /// shifts every later field.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 13)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 20)]
             public string mName;
             
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 769)]

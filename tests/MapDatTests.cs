@@ -28,6 +28,34 @@ namespace MapEditorOfIntricacy.Data.Tests
         }
 
         [Fact]
+        public void MusicAndIndoorAreSavedInTheirScreensOwnSlots()
+        {
+            using (var files = new TestFiles(1, 768))
+            {
+                TestFiles.PutText(files.Dink, 0, "Smallwood");
+                TestFiles.PutInt(files.Dink, TestFiles.IndoorAt + 4 * 1, 1);
+                TestFiles.PutInt(files.Dink, TestFiles.MusicAt + 4 * 768, 103);
+                TestFiles.PutInt(files.Dink, TestFiles.DinkDatSize - 4, 42);
+                files.Write();
+                var dink = new DinkDat(files.DinkPath);
+                var screens = new MapDat(files.MapPath, dink).Screens.ToList();
+                Assert.Equal("Screen 768", screens[1].ToString());
+                Assert.Equal(new[] { true, false }, screens.Select(s => s.Indoor));
+                Assert.Equal(new[] { 0, 103 }, screens.Select(s => s.Music));
+                dink.Save();
+                Assert.Equal(files.Dink, File.ReadAllBytes(files.DinkPath));
+
+                screens[1].Music = 7;
+                screens[1].Indoor = true;
+                dink.Save();
+                TestFiles.PutInt(files.Dink, TestFiles.MusicAt + 4 * 768, 7);
+                TestFiles.PutInt(files.Dink, TestFiles.IndoorAt + 4 * 768, 1);
+                Assert.Equal(files.Dink, File.ReadAllBytes(files.DinkPath));
+                Assert.Equal(new[] { 0, 7 }, Open(files).Screens.Select(s => s.Music));
+            }
+        }
+
+        [Fact]
         public void LoadingChecksHowDinkDatNamesTheRecords()
         {
             using (var files = new TestFiles(1, 0))
