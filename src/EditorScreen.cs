@@ -20,7 +20,7 @@ namespace MapEditorOfIntricacy.Data
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 40)]
         private int[] mV;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 80)]
-        private char[] mS;
+        private byte[] mS;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 101)]
         public EditorSprite[] mSprites;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 13)]

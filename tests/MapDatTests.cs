@@ -121,6 +121,20 @@ namespace MapEditorOfIntricacy.Data.Tests
         }
 
         [Fact]
+        public void SavingKeepsTheBlockThatNothingReads()
+        {
+            using (var files = new TestFiles(1))
+            {
+                for (int i = 0; i < 80; ++i)
+                    files.Map[TestFiles.BlockAt + i] = (byte)(i * 7 + 1);
+                files.Write();
+                Open(files).Save();
+                var saved = File.ReadAllBytes(files.MapPath);
+                Assert.Equal(files.Map.Skip(TestFiles.BlockAt).Take(80), saved.Skip(TestFiles.BlockAt).Take(80));
+            }
+        }
+
+        [Fact]
         public void AddSpriteTakesTheFirstFreeSlotUntilTheScreenIsFull()
         {
             using (var files = new TestFiles(1))
