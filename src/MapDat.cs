@@ -85,6 +85,8 @@ namespace MapEditorOfIntricacy.Data
 
         public string Script { get { return mEditorScreen.mBaseScript; } set { mEditorScreen.mBaseScript = value; } }
 
+        public IEnumerable<EditorTile> Tiles => mEditorScreen.mTiles;
+
         public IEnumerable<SpriteInfo> Sprites
         {
             get

@@ -135,6 +135,21 @@ namespace MapEditorOfIntricacy.Data.Tests
         }
 
         [Fact]
+        public void ShowsEachTileWithItsAltHardnessWhenSet()
+        {
+            using (var files = new TestFiles(1))
+            {
+                TestFiles.PutInt(files.Map, TestFiles.TileAt, 12);
+                TestFiles.PutInt(files.Map, TestFiles.TileAt + 8, 3);
+                TestFiles.PutInt(files.Map, TestFiles.TileAt + TestFiles.TileSize, 12);
+                files.Write();
+                var tiles = Open(files).Screens.Single().Tiles.ToList();
+                Assert.Equal(97, tiles.Count);
+                Assert.Equal(new[] { "12 (3)", "12", "0" }, tiles.Take(3).Select(t => t.ToString()));
+            }
+        }
+
+        [Fact]
         public void AddSpriteTakesTheFirstFreeSlotUntilTheScreenIsFull()
         {
             using (var files = new TestFiles(1))
