@@ -11,8 +11,8 @@ namespace MapEditorOfIntricacy.Data.Tests
         // dink.dat: a 20-byte name, then three arrays of 769 ints (map.dat location, music, indoor).
         public const int DinkDatSize = 11488, LocationAt = 20, MusicAt = 3096, IndoorAt = 6172;
         // map.dat: records of 31280 bytes; 97 tiles of 80 bytes from byte 20, an 80-byte block
-        // at byte 7940, 101 sprites of 220 bytes from byte 8020, the screen's script at byte 30240.
-        public const int RecordSize = 31280, TileAt = 20, TileSize = 80, BlockAt = 7940, SpriteAt = 8020, SpriteSize = 220, ScriptAt = 30240;
+        // at byte 7940, 101 sprites of 220 bytes from byte 8020.
+        public const int RecordSize = 31280, TileAt = 20, TileSize = 80, BlockAt = 7940, SpriteAt = 8020, SpriteSize = 220;
         public const int SpriteX = 0, SpriteSeq = 8, SpriteFrame = 12, SpriteActive = 24, SpriteScript = 40;
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
