@@ -66,6 +66,7 @@ namespace MapEditorOfIntricacy.Data
         DinkDat mDinkDat;
         int mIndex;
         EditorScreen mEditorScreen;
+        byte[] mRecord;
 
         /// <summary>
         /// The screen number is looked up in DinkDat each time from this record's position in the
@@ -112,6 +113,7 @@ namespace MapEditorOfIntricacy.Data
             // Reads exactly one record from the reader's current position, advancing it for the
             // next screen.
             var data = aReader.ReadBytes(Marshal.SizeOf(typeof(EditorScreen)));
+            mRecord = data;
             var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
             mEditorScreen = (EditorScreen)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(EditorScreen));
             handle.Free();
@@ -170,8 +172,9 @@ namespace MapEditorOfIntricacy.Data
         {
             int m = Marshal.SizeOf(typeof(EditorScreen));
             IntPtr i = Marshal.AllocHGlobal(m);
-            // The whole screen struct is marshalled, so its field layout decides the bytes written
-            // for this record.
+            // The block starts as the record that was read, so the padding that no field covers
+            // keeps its bytes; the whole screen struct is then marshalled over it.
+            Marshal.Copy(mRecord, 0, i, m);
             Marshal.StructureToPtr(mEditorScreen, i, true);
             byte[] b = new byte[m];
             Marshal.Copy(i, b, 0, m);

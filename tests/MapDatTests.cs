@@ -127,10 +127,13 @@ namespace MapEditorOfIntricacy.Data.Tests
             {
                 for (int i = 0; i < 80; ++i)
                     files.Map[TestFiles.BlockAt + i] = (byte)(i * 7 + 1);
+                // The padding after a tile's two bytes and at the end of the record.
+                files.Map[TestFiles.TileAt + 18] = files.Map[TestFiles.RecordSize - 1] = 0x5A;
                 files.Write();
                 Open(files).Save();
                 var saved = File.ReadAllBytes(files.MapPath);
                 Assert.Equal(files.Map.Skip(TestFiles.BlockAt).Take(80), saved.Skip(TestFiles.BlockAt).Take(80));
+                Assert.Equal(files.Map, saved);
             }
         }
 
