@@ -125,19 +125,19 @@ namespace MapEditorOfIntricacy.Data
         public SpriteInfo AddSprite()
         {
             // Throws when slots 1 to 99 are all active, before any field is changed.
-            int m = GetNextFreeEditorSprite();
+            int editorNum = GetNextFreeEditorSprite();
             // Only the fields set here change; other fields keep whatever the free slot held
             // before.
-            mEditorScreen.mSprites[m].mActive = true;
-            mEditorScreen.mSprites[m].mType = 1;
-            mEditorScreen.mSprites[m].mSize = 100;
-            mEditorScreen.mSprites[m].mBaseWalk = -1;
-            mEditorScreen.mSprites[m].mBaseIdle = -1;
-            mEditorScreen.mSprites[m].mBaseAttack = -1;
-            mEditorScreen.mSprites[m].mTiming = 33;
-            mEditorScreen.mSprites[m].mHard = 1;
-            mEditorScreen.mSprites[m].mBaseDie = -1;
-            return new SpriteInfo(this, m);
+            mEditorScreen.mSprites[editorNum].mActive = true;
+            mEditorScreen.mSprites[editorNum].mType = 1;
+            mEditorScreen.mSprites[editorNum].mSize = 100;
+            mEditorScreen.mSprites[editorNum].mBaseWalk = -1;
+            mEditorScreen.mSprites[editorNum].mBaseIdle = -1;
+            mEditorScreen.mSprites[editorNum].mBaseAttack = -1;
+            mEditorScreen.mSprites[editorNum].mTiming = 33;
+            mEditorScreen.mSprites[editorNum].mHard = 1;
+            mEditorScreen.mSprites[editorNum].mBaseDie = -1;
+            return new SpriteInfo(this, editorNum);
         }
 
         public EditorSprite GetEditorSprite(int aEditorNum)
