@@ -85,16 +85,16 @@ namespace MapEditorOfIntricacy.Data
             using (var file = File.Open(mDinkDatFilePath, FileMode.Create))
             using (var writer = new BinaryWriter(file))
             {
-                int m = Marshal.SizeOf(typeof(DinkDatStruct));
-                IntPtr i = Marshal.AllocHGlobal(m);
+                int size = Marshal.SizeOf(typeof(DinkDatStruct));
+                IntPtr block = Marshal.AllocHGlobal(size);
                 // Passing true frees the marshalled strings and arrays of an earlier structure in
                 // the block; the block is fresh from AllocHGlobal.
-                Marshal.StructureToPtr(mDinkDat, i, true);
-                byte[] b = new byte[m];
-                Marshal.Copy(i, b, 0, m);
-                Marshal.FreeHGlobal(i);
+                Marshal.StructureToPtr(mDinkDat, block, true);
+                byte[] bytes = new byte[size];
+                Marshal.Copy(block, bytes, 0, size);
+                Marshal.FreeHGlobal(block);
 
-                writer.Write(b);
+                writer.Write(bytes);
 
                 writer.Close();
             }

@@ -170,19 +170,19 @@ namespace MapEditorOfIntricacy.Data
 
         public void Save(BinaryWriter aWriter)
         {
-            int m = Marshal.SizeOf(typeof(EditorScreen));
-            IntPtr i = Marshal.AllocHGlobal(m);
+            int size = Marshal.SizeOf(typeof(EditorScreen));
+            IntPtr block = Marshal.AllocHGlobal(size);
             // The block starts as the record that was read, so the padding that no field covers
             // keeps its bytes; the whole screen struct is then marshalled over it.
-            Marshal.Copy(mRecord, 0, i, m);
-            Marshal.StructureToPtr(mEditorScreen, i, true);
-            byte[] b = new byte[m];
-            Marshal.Copy(i, b, 0, m);
-            Marshal.FreeHGlobal(i);
+            Marshal.Copy(mRecord, 0, block, size);
+            Marshal.StructureToPtr(mEditorScreen, block, true);
+            byte[] bytes = new byte[size];
+            Marshal.Copy(block, bytes, 0, size);
+            Marshal.FreeHGlobal(block);
 
             // Writes exactly one record size, keeping the file length a multiple of the record
             // size.
-            aWriter.Write(b);
+            aWriter.Write(bytes);
         }
 
         /// <summary>
